@@ -28,6 +28,10 @@ public class MatchController : GeneralController
         exitModal.SetActive(true);
     }
 
+    public void Move(string place) {
+        game.Move(place);
+    }
+
     public void ShowReport() {
         // Expects the report under custom.report in the current state.
         JSONObject reports = game.state["custom"]["report"];

@@ -48,7 +48,7 @@ public static class Host
         {
             case "screen": return Screen();
             case "press":
-                Button button = Active<Button>().FirstOrDefault(b => b.gameObject.name == arg || b.gameObject.GetComponentInChildren<Text>()?.text == arg);
+                Button button = Active<Button>().FirstOrDefault(b => b.interactable && b.gameObject.name == arg || b.gameObject.GetComponentInChildren<Text>()?.text == arg);
                 if (button == null) return "No button " + arg;
                 button.onClick.Invoke();
                 return "";

@@ -2,6 +2,7 @@
 // the objects its controllers' fields name. Unset public fields of engine types get fresh objects
 // named after the field.
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -60,7 +61,7 @@ public static class Scenes
             room.jobCard = Fill(Add<SelectedJobCard>("jobCard", root)).gameObject;
             room.loadingModal = Child("loadingModal", root);
             room.loadingModal.SetActive(false);
-            room.loadingGear = Add<RotateGear>("loadingGear", room.loadingModal).gameObject;
+            room.loadingGear = Add<RotateGear>("loadingGear", root).gameObject;
             Fill(room).leaveRoom.onClick.AddListener(room.LeaveRoom);
         };
         SceneManager.scenes[ENV.SCENE_LOADER] = () => Root(ENV.SCENE_LOADER).AddComponent<LoaderController>();
@@ -85,7 +86,7 @@ public static class Scenes
         Resources.prefabs["Prefabs/RequirementsCard"] = () =>
         {
             var card = new GameObject("RequirementsCard").AddComponent<RequirementsCard>();
-            foreach (var field in typeof(RequirementsCard).GetFields())
+            foreach (var field in typeof(RequirementsCard).GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 if (field.FieldType == typeof(GameObject))
                 {
                     // Each requirement row: a label, then its value Text as the second child.
@@ -148,7 +149,9 @@ public static class Scenes
         players.playerCard = Fill(Add<LocationPlayerCard>("playerCard", players.playersList)).gameObject;
         players.playerCard.tag = "Template";
 
-        Fill(root.AddComponent<StatusPanelsController>());
+        var status = Fill(root.AddComponent<StatusPanelsController>());
+        status.fadableTexts = new[] { status.energyPerc, status.foodPerc, status.remedyPerc };
+        status.fadableImages = new[] { status.energyIcon, status.energyFill, status.foodIcon, status.foodFill, status.remedyIcon, status.remedyFill, status.generatorFill };
         Fill(match);
     }
 

@@ -384,14 +384,15 @@ namespace UnityEngine
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static float last;
-        public static float time, deltaTime;
+        public static float time, deltaTime, timeScale = 1f;
         public static int frameCount;
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
         internal static void Tick()
         {
             float now = realtimeSinceStartup;
-            deltaTime = now - last;
+            // As Unity's maximumDeltaTime, a stalled frame counts for a third of a second at most.
+            deltaTime = Math.Min(now - last, 1f / 3) * timeScale;
             time += deltaTime;
             last = now;
             frameCount++;

@@ -5,7 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
+using System.IO;
+using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -18,7 +20,7 @@ public class GameServer : IDisposable
     public int StartDelay = 8000;
     public readonly List<JsonObject> Requests = new List<JsonObject>();
 
-    readonly HttpListener listener = new HttpListener();
+    readonly TcpListener listener;
     readonly List<Client> clients = new List<Client>();
     readonly Dictionary<string, Account> sessions = new Dictionary<string, Account>();
     readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
@@ -48,7 +50,7 @@ public class GameServer : IDisposable
 
     public GameServer(int port)
     {
-        listener.Prefixes.Add($"http://*:{port}/");
+        listener = TcpListener.Create(port);
         listener.Start();
         _ = Accept();
     }
@@ -66,24 +68,31 @@ public class GameServer : IDisposable
 
     public void Dispose()
     {
-        listener.Close();
+        listener.Stop();
         lock (this) clients.ForEach(c => c.Socket.Abort());
     }
 
     async Task Accept()
     {
-        while (listener.IsListening)
+        while (true)
         {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); }
+            TcpClient connection;
+            try { connection = await listener.AcceptTcpClientAsync(); }
             catch { return; }
-            _ = Serve(context);
+            _ = Task.Run(() => Serve(connection.GetStream()));
         }
     }
 
-    async Task Serve(HttpListenerContext context)
+    // The WebSocket opening handshake, then one request and its reply at a time.
+    async Task Serve(NetworkStream stream)
     {
-        var c = new Client { Socket = (await context.AcceptWebSocketAsync(null)).WebSocket };
+        var reader = new StreamReader(stream);
+        string key = null, line;
+        while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+            if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)) key = line.Substring(18).Trim();
+        string accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+        stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n"));
+        var c = new Client { Socket = System.Net.WebSockets.WebSocket.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30)) };
         lock (this) clients.Add(c);
         var buffer = new byte[65536];
         try
@@ -104,7 +113,7 @@ public class GameServer : IDisposable
                 Send(c, new JsonObject { ["id"] = request["id"]?.DeepClone(), ["body"] = body });
             }
         }
-        catch (WebSocketException) { }
+        catch (Exception) { }
         lock (this)
         {
             clients.Remove(c);

@@ -37,6 +37,8 @@ public sealed class World : IDisposable
         Port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
         if (server) Server = new GameServer(Port) { StartDelay = 2000 };
+        // Warms the sockets up, so the first connection is as quick as the next ones.
+        if (server) using (ClientWebSocket phone = Phone()) Request(phone, "warm-up", "{}");
         ENV.WS_IP = "ws://{0}:" + Port;
         if (tutorialSeen) PlayerPrefs.SetString("tutorial-" + account, "viewed");
         Host.Start("localhost", account);

@@ -25,7 +25,11 @@ public static class Host
         {
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
-                lock (EngineLoop.Sync) Console.WriteLine(Command(line));
+                lock (EngineLoop.Sync)
+                {
+                    string output = Command(line);
+                    if (output.Length > 0) Console.WriteLine(output);
+                }
             quit = true;
         }) { IsBackground = true }.Start();
         EngineLoop.RunUntil(() => quit, float.MaxValue);
@@ -48,7 +52,7 @@ public static class Host
         {
             case "screen": return Screen();
             case "press":
-                Button button = Active<Button>().FirstOrDefault(b => b.interactable && b.gameObject.name == arg || b.gameObject.GetComponentInChildren<Text>()?.text == arg);
+                Button button = Active<Button>().FirstOrDefault(b => b.interactable && (b.gameObject.name == arg || b.gameObject.GetComponentInChildren<Text>()?.text == arg));
                 if (button == null) return "No button " + arg;
                 button.onClick.Invoke();
                 return "";

@@ -14,9 +14,12 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The example's start against an in-process server stand-in, in the one engine world, with time
-// running four times faster.
+// running three times faster.
 public sealed class World : IDisposable
 {
+    // Threads at hand, so that no reply waits for the pool to grow.
+    static World() => ThreadPool.SetMinThreads(32, 32);
+
     public readonly GameServer Server;
     public readonly int Port;
     readonly StringWriter log = new StringWriter();
@@ -30,7 +33,7 @@ public sealed class World : IDisposable
         PlayerPrefs.DeleteAll();
         DeepLinkManager.Instance = new DeepLinkManager();
         Console.SetOut(TextWriter.Synchronized(log));
-        Time.timeScale = 4;
+        Time.timeScale = 3;
 
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();

@@ -22,7 +22,7 @@ namespace UnityEngine
         {
             lock (EngineLoop.Sync)
             {
-                GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+                GameObject source = (GameObject)(Object)original;
                 var map = new Dictionary<Object, Object>();
                 GameObject copy = source.Clone(map, null);
                 copy.name = source.name + "(Clone)";
@@ -488,8 +488,8 @@ namespace UnityEngine
             }
         }
 
-        public static T Load<T>(string path) where T : Object =>
-            typeof(T) == typeof(Sprite) ? (T)(Object)new Sprite { name = path } : Load(path) as T;
+        // The scripts load only Sprites this way.
+        public static T Load<T>(string path) where T : Object => (T)(Object)new Sprite { name = path };
     }
 }
 

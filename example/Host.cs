@@ -27,7 +27,9 @@ public static class Host
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 lock (EngineLoop.Sync)
                 {
-                    string output = Command(line);
+                    string output;
+                    try { output = Command(line); }
+                    catch (Exception e) { output = "Cannot do " + line.Trim() + ": " + e.Message; }
                     if (output.Length > 0) Console.WriteLine(output);
                 }
             quit = true;

@@ -113,12 +113,12 @@ public sealed class World : IDisposable
         return Encoding.UTF8.GetString(buffer, 0, socket.ReceiveAsync(buffer, CancellationToken.None).Result.Count);
     }
 
-    // Opens the Match through the server's start push, then plays the given state.
+    // Plays the given state, then opens the Match through the server's start push.
     public void ToMatch(string state)
     {
         UntilScene(ENV.SCENE_LOGIN);
-        Push("start", "{\"job\":\"cook\"}");
         Push("state", state);
+        Push("start", "{\"job\":\"cook\"}");
         UntilScene(ENV.SCENE_MATCH);
         Run(0.2f);
     }

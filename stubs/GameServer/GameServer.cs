@@ -207,7 +207,7 @@ public class GameServer : IDisposable
     void Leave(Client c)
     {
         c.Room.Players.Remove(c);
-        PushLobby(c.Room, c);
+        if (!c.Room.Started) PushLobby(c.Room, c);
         c.Room = null;
     }
 
@@ -237,8 +237,8 @@ public class GameServer : IDisposable
                 dealt[i].Job = (string)room.Jobs[i];
                 dealt[i].Genotype = i < room.Genotypes.Count ? (string)room.Genotypes[i] : null;
             }
-            foreach (Client p in room.Players) Send(p, Push("start", new JsonObject { ["job"] = p.Job }));
             foreach (Client p in room.Players) Send(p, Push("state", View(p)));
+            foreach (Client p in room.Players) Send(p, Push("start", new JsonObject { ["job"] = p.Job }));
         }
     }
 

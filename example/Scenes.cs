@@ -152,6 +152,7 @@ public static class Scenes
         var status = Fill(root.AddComponent<StatusPanelsController>());
         status.fadableTexts = new[] { status.energyPerc, status.foodPerc, status.remedyPerc };
         status.fadableImages = new[] { status.energyIcon, status.energyFill, status.foodIcon, status.foodFill, status.remedyIcon, status.remedyFill, status.generatorFill };
+        status.genotype.transform.SetParent(status.genotypeBar.transform, false);
         Fill(match);
     }
 

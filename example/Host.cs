@@ -23,6 +23,8 @@ public static class Host
         bool quit = false;
         new Thread(() =>
         {
+            // Typed commands stand for taps, which the engine takes on its main thread.
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 lock (EngineLoop.Sync)

@@ -499,6 +499,10 @@ public class GameController: GeneralController {
 
   IEnumerator WsSend(string decoded)
   {
+    if(checkTimeout != null)
+    {
+      StopCoroutine(checkTimeout);
+    }
     checkTimeout = Timeout();
     StartCoroutine(checkTimeout);
     AddLog("Sent: " + decoded);

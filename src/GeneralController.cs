@@ -24,9 +24,13 @@ public class GeneralController : MonoBehaviour
             game = gameObj.GetComponent<GameController>();
         }
 
-        // Subscribed on every Awake and never removed, so each scene's controller adds another
-        // handler.
+        // Subscribed on every Awake and removed in OnDestroy, so only live controllers handle a link.
         DeepLinkManager.Instance.LinkActivated += DeepLinkHandler;
+    }
+
+    private void OnDestroy()
+    {
+        DeepLinkManager.Instance.LinkActivated -= DeepLinkHandler;
     }
     
     public void LoadScene(string scene)

@@ -49,13 +49,12 @@ public class LoginController : GeneralController
         GoogleSignIn.DefaultInstance.SignOut();
 
         GoogleSignIn.DefaultInstance
-             .SignIn().ContinueWith(OnAuthenticationFinished);
+             .SignIn().ContinueWith(OnAuthenticationFinished, TaskScheduler.FromCurrentSynchronizationContext());
         yield return new WaitForSeconds(2);
     }
 
     /// <summary>
-    /// Runs as a task continuation, possibly off the main thread; only the success path calls into
-    /// the game.
+    /// Runs as a task continuation on the main thread; only the success path calls into the game.
     /// </summary>
     internal void OnAuthenticationFinished(Task<GoogleSignInUser> task)
     {

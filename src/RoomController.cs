@@ -23,6 +23,7 @@ public class RoomController : GeneralController
     private List<JSONObject> jobsList;
     private List<JSONObject> genotypesList;
     private bool matchStarting = false;
+    private IEnumerator loadingModalCountdown;
 
     public void CopyInviteLink() {
         string message = string.Format(ENV.MESSAGE_INVITE, GetRoomUrl());
@@ -142,21 +143,24 @@ public class RoomController : GeneralController
         if (playersList.Count == jobsList.Count) {
             // The flag keeps one coroutine per fill; dropping below resets it and hides the modal.
             if (!matchStarting) {
-                StartCoroutine(ShowLoadingModal());
+                loadingModalCountdown = ShowLoadingModal();
+                StartCoroutine(loadingModalCountdown);
             }
 
             matchStarting = true;
         }
         else {
             matchStarting = false;
+            if (loadingModalCountdown != null) {
+                StopCoroutine(loadingModalCountdown);
+            }
             loadingModal.SetActive(false);
             loadingGear.SetActive(false);
         }
     }
 
     private IEnumerator ShowLoadingModal() {
-        // Delay before the modal appears. The coroutine is not cancelled if a player leaves during
-        // it.
+        // Delay before the modal appears. The coroutine is stopped if a player leaves during it.
         yield return new WaitForSeconds(5);
         Handheld.Vibrate();
         loadingModal.SetActive(true);

@@ -22,7 +22,7 @@ public class SelectTarget : GeneralController {
 
     public void CompleteAction()
     {
-        if (players.Count < 1)
+        if (players == null || players.Count < 1)
         {
             return;
         }
@@ -66,7 +66,7 @@ public class SelectTarget : GeneralController {
         // who are not dead.
         bool dead = action.actionName == "cleanup" ? true : false;
 
-        foreach (JSONObject p in this.players)
+        foreach (JSONObject p in this.players ?? new List<JSONObject>())
         {
             if (dead)
             {

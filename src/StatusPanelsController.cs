@@ -193,6 +193,10 @@ public class StatusPanelsController : GeneralController
         while (currentFill <= total) {
             fillImage.fillAmount = currentFill;
             yield return new WaitForSeconds(0.01f);
+            // A newer fill of the same bar has written since; that one goes on alone.
+            if (fillImage.fillAmount != currentFill) {
+                yield break;
+            }
             currentFill += 0.02f;
         }
     }

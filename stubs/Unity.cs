@@ -249,11 +249,14 @@ namespace UnityEngine
         }
     }
 
-    // The player loop: Start, FixedUpdate and Update on active objects, coroutines, then the
-    // deferred Destroys and a pending scene load at the end of the frame.
+    // The player loop: Start, FixedUpdate and Update on active objects, posted work, coroutines, then
+    // the deferred Destroys (with OnDestroy) and a pending scene load at the end of the frame.
     public static class EngineLoop
     {
         public static readonly object Sync = new object();
+        // Unity's main-thread SynchronizationContext: current on the thread that runs the frames; what
+        // is posted to it runs in the next frame.
+        public static readonly SynchronizationContext Context = new FrameContext();
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> routines = new List<Coroutine>();
         internal static readonly List<Object> doomed = new List<Object>();
@@ -263,6 +266,7 @@ namespace UnityEngine
         {
             lock (Sync)
             {
+                SynchronizationContext.SetSynchronizationContext(Context);
                 Time.Tick();
                 List<MonoBehaviour> live = Live();
                 foreach (MonoBehaviour c in live.Where(c => !c.started))
@@ -272,6 +276,7 @@ namespace UnityEngine
                 }
                 foreach (MonoBehaviour c in Live()) Call(c, "FixedUpdate");
                 foreach (MonoBehaviour c in Live()) Call(c, "Update");
+                while (FrameContext.posted.TryDequeue(out Action posted)) posted();
                 foreach (Coroutine c in routines.ToList())
                     if (!c.done && !c.owner.destroyed && c.Ready) c.Step();
                 routines.RemoveAll(c => c.done || c.owner.destroyed);
@@ -310,6 +315,7 @@ namespace UnityEngine
                 }
                 else if (o is Component c)
                 {
+                    if (!c.destroyed) Call(c, "OnDestroy");
                     c.destroyed = true;
                     c.gameObject.components.Remove(c);
                 }
@@ -321,7 +327,11 @@ namespace UnityEngine
         {
             g.destroyed = true;
             objects.Remove(g);
-            foreach (Component c in g.components) c.destroyed = true;
+            foreach (Component c in g.components)
+            {
+                if (!c.destroyed) Call(c, "OnDestroy");
+                c.destroyed = true;
+            }
             foreach (Transform child in g.transform) Doom(child.gameObject);
         }
 
@@ -346,6 +356,12 @@ namespace UnityEngine
                 Debug.LogError(e.InnerException);
             }
         }
+    }
+
+    sealed class FrameContext : SynchronizationContext
+    {
+        internal static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+        public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(() => d(state));
     }
 
     public static class Debug

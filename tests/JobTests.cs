@@ -156,6 +156,8 @@ public class JobTests
         world.Do("LeaveRoom");
         world.UntilScene(ENV.SCENE_JOINROOM);
         world.Do("link parasite://join?id=" + id);
+        // Only the live GameController and JoinRoomController take it, not the scenes left before.
+        Assert.Equal(2, world.Log.Split("Handling deep link").Length - 1);
         world.UntilScene(ENV.SCENE_LOADER);
         world.UntilScene(ENV.SCENE_ROOM);
         Assert.False(PlayerPrefs.HasKey("parasite-deep-link"));
@@ -328,6 +330,10 @@ public class JobTests
     {
         using var world = new World();
         world.SignIn();
+        world.Do("CheckVersion");
+        world.Do("CheckVersion");
+        world.Run(2.5f);
+        Assert.DoesNotContain("Disconnected from server", world.Screen);
         world.Server.Dispose();
         world.UntilShown("\"Disconnected from server\"");
         using var server = new GameServer(world.Port);

@@ -23,6 +23,7 @@ public sealed class World : IDisposable
     public readonly GameServer Server;
     public readonly int Port;
     readonly StringWriter log = new StringWriter();
+    readonly SynchronizationContext testContext = SynchronizationContext.Current;
 
     public World(string account = "alice", bool server = true, bool tutorialSeen = true)
     {
@@ -134,6 +135,7 @@ public sealed class World : IDisposable
     public void Dispose()
     {
         Server?.Dispose();
+        SynchronizationContext.SetSynchronizationContext(testContext);
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
     }
 }

@@ -77,7 +77,7 @@ public class GameServer : IDisposable
         while (true)
         {
             TcpClient connection;
-            try { connection = await listener.AcceptTcpClientAsync(); }
+            try { connection = await listener.AcceptTcpClientAsync().ConfigureAwait(false); }
             catch { return; }
             _ = Task.Run(() => Serve(connection.GetStream()));
         }

@@ -7,11 +7,11 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
 
-// One test a job of shared/GAPS.md, J1 to J24, from the example's start.
+// One test a job, from the example's start.
 public class JobTests
 {
     [Fact]
-    public void J01_ConnectsWhenTheApiVersionMatches()
+    public void ConnectsWhenTheApiVersionMatches()
     {
         using var world = new World();
         world.UntilScene(ENV.SCENE_LOGIN);
@@ -19,7 +19,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J02_AnotherApiVersionIsOutdated()
+    public void AnotherApiVersionIsOutdated()
     {
         using var world = new World();
         world.Server.Version = "7.5.0";
@@ -28,7 +28,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J03_OfflineAfterTenRetriesThenMakeConnectionRetries()
+    public void OfflineAfterTenRetriesThenMakeConnectionRetries()
     {
         using var world = new World(server: false);
         world.UntilShown("alertText \"Server is offline\"");
@@ -39,7 +39,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J04_SignInStoresTheTokenAndOpensTheTutorialTheFirstTime()
+    public void SignInStoresTheTokenAndOpensTheTutorialTheFirstTime()
     {
         using var world = new World(tutorialSeen: false);
         world.UntilScene(ENV.SCENE_LOGIN);
@@ -51,7 +51,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J05_AStoredTokenSignsInOnStart()
+    public void AStoredTokenSignsInOnStart()
     {
         using var world = new World();
         PlayerPrefs.SetString("parasite-google-token", "earlier");
@@ -60,7 +60,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J06_TheTutorialEndsInJoinRoomAndIsSeenOnce()
+    public void TheTutorialEndsInJoinRoomAndIsSeenOnce()
     {
         using var world = new World(tutorialSeen: false);
         world.UntilScene(ENV.SCENE_LOGIN);
@@ -76,7 +76,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_JoinByIdChecksTheIdAndShowsTheServersError()
+    public void JoinByIdChecksTheIdAndShowsTheServersError()
     {
         using var world = new World();
         world.SignIn();
@@ -89,7 +89,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J08_CreateRoomJoinsTheNewRoom()
+    public void CreateRoomJoinsTheNewRoom()
     {
         using var world = new World();
         string id = world.CreateRoom();
@@ -99,7 +99,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J09_TheLobbyFollowsThePlayersAndOpensTheMatch()
+    public void TheLobbyFollowsThePlayersAndOpensTheMatch()
     {
         using var world = new World();
         world.Server.StartDelay = 3000;
@@ -116,7 +116,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_InvitesShareTheRoomUrl()
+    public void InvitesShareTheRoomUrl()
     {
         using var world = new World();
         string id = world.CreateRoom();
@@ -134,7 +134,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_LeavingOrAKickGoesBackToJoinRoom()
+    public void LeavingOrAKickGoesBackToJoinRoom()
     {
         using var world = new World();
         world.CreateRoom();
@@ -149,7 +149,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_ADeepLinkJoinsThroughTheLoader()
+    public void ADeepLinkJoinsThroughTheLoader()
     {
         using var world = new World();
         string id = world.CreateRoom();
@@ -164,7 +164,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_TheMatchShowsOneViewForEachPhaseAndState()
+    public void TheMatchShowsOneViewForEachPhaseAndState()
     {
         using var world = new World();
         world.ToMatch(World.State("dawn"));
@@ -190,7 +190,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_ActionsFollowTheirRequirements()
+    public void ActionsFollowTheirRequirements()
     {
         using var world = new World();
         world.ToMatch(World.State(players: "[{\"id\":\"p2\",\"name\":\"bob\",\"state\":\"idle\"}]"));
@@ -210,7 +210,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_SelectTargetSendsTheChosenPlayerOnce()
+    public void SelectTargetSendsTheChosenPlayerOnce()
     {
         using var world = new World();
         string players = "[{\"id\":\"p2\",\"name\":\"bob\",\"state\":\"idle\"},{\"id\":\"p3\",\"name\":\"carol\",\"state\":\"dead\"}]";
@@ -227,7 +227,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J16_StatusPanelsShowThePlayerAndTheBase()
+    public void StatusPanelsShowThePlayerAndTheBase()
     {
         using var world = new World();
         world.ToMatch(World.State(genotype: "\"brute\"", stamina: 5));
@@ -246,7 +246,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J17_LocationPlayersAreListed()
+    public void LocationPlayersAreListed()
     {
         using var world = new World();
         world.ToMatch(World.State(players: "[{\"id\":\"p2\",\"name\":\"bob\",\"state\":\"busy\"}]"));
@@ -257,7 +257,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J18_TheQueueMarksThePlayerTheTurnAndTheLast()
+    public void TheQueueMarksThePlayerTheTurnAndTheLast()
     {
         using var world = new World();
         world.ToMatch(World.State(state: "busy", custom: "\"custom\":{\"queue\":{\"size\":3,\"turn\":1,\"position\":2}},"));
@@ -270,7 +270,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J19_TheDailyReportShowsThePlayerAndTheBase()
+    public void TheDailyReportShowsThePlayerAndTheBase()
     {
         using var world = new World();
         string report = "\"custom\":{\"report\":{\"player\":{\"health\":-2,\"stamina\":1,\"nutrition\":0},\"base\":{\"energy\":-5,\"food\":3,\"remedy\":0,\"generator\":1}}},";
@@ -283,7 +283,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J20_TheEndScreenShowsTheWinnerAndForgetsTheRoom()
+    public void TheEndScreenShowsTheWinnerAndForgetsTheRoom()
     {
         using var world = new World();
         PlayerPrefs.SetString("parasite-room-id", "ABCDEF");
@@ -304,7 +304,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J21_AccountRequests()
+    public void AccountRequests()
     {
         using var world = new World();
         world.SignIn();
@@ -326,7 +326,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J22_NoAnswerAfterTheServerStopsAlertsAndReconnects()
+    public void NoAnswerAfterTheServerStopsAlertsAndReconnects()
     {
         using var world = new World();
         world.SignIn();
@@ -343,7 +343,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J23_TenTapsOpenOneDebugConsole()
+    public void TenTapsOpenOneDebugConsole()
     {
         using var world = new World(server: false);
         world.UntilScene(ENV.SCENE_CONNECTION);
@@ -354,7 +354,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J24_Effects()
+    public void Effects()
     {
         using var world = new World(server: false);
         world.UntilScene(ENV.SCENE_CONNECTION);

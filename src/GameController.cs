@@ -15,7 +15,6 @@ public class GameController: GeneralController {
   JSONObject staticData;
 
   IEnumerator checkTimeout;
-  private static Dictionary<String,int> al;
   
   /*
     Engine methods
@@ -75,9 +74,7 @@ public class GameController: GeneralController {
     JSONObject request = new JSONObject(JSONObject.Type.OBJECT);
     request.SetField(ENV.PARAM_ID,ENV.REQ_INFO);
     request.SetField(ENV.PARAM_ROUTE,ENV.REQ_INFO);
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
   }
 
   public void Connect(string ip)
@@ -116,9 +113,7 @@ public class GameController: GeneralController {
     request.SetField(ENV.PARAM_ROUTE,ENV.REQ_OAUTH);
     args.SetField(ENV.PARAM_TOKEN,token);
     request.SetField(ENV.PARAM_ARGS,args);
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -139,9 +134,7 @@ public class GameController: GeneralController {
     request.SetField(ENV.PARAM_ROUTE,ENV.REQ_LOGIN);
     args.SetField(ENV.PARAM_TOKEN,token);
     request.SetField(ENV.PARAM_ARGS,args);
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
   }
 
   public void Logout()
@@ -156,9 +149,7 @@ public class GameController: GeneralController {
     JSONObject request = new JSONObject(JSONObject.Type.OBJECT);
     request.SetField(ENV.PARAM_ID,ENV.REQ_LOGOUT);
     request.SetField(ENV.PARAM_ROUTE,ENV.REQ_LOGOUT);
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
 
     yield return null;
   }
@@ -184,9 +175,7 @@ public class GameController: GeneralController {
     args.SetField(ENV.PARAM_NAME,username);
     request.SetField(ENV.PARAM_ARGS,args);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
   }
 
   public void Buy(string name)
@@ -210,9 +199,7 @@ public class GameController: GeneralController {
     args.SetField(ENV.PARAM_PACK,name);
     request.SetField(ENV.PARAM_ARGS,args);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
   }
 
   // Room
@@ -235,9 +222,7 @@ public class GameController: GeneralController {
     request.SetField(ENV.PARAM_ARGS,args);
     staticData.SetField(ENV.PARAM_GAMEID,id);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
 
   }
@@ -255,9 +240,7 @@ public class GameController: GeneralController {
     request.SetField(ENV.PARAM_ID,ENV.REQ_LEAVE_ROOM);
     request.SetField(ENV.PARAM_ROUTE,ENV.REQ_LEAVE_ROOM);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -291,9 +274,7 @@ public class GameController: GeneralController {
     args.SetField("genotypes",genotypes);
     request.SetField(ENV.PARAM_ARGS,args);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -315,9 +296,7 @@ public class GameController: GeneralController {
     request.SetField("route",ENV.REQ_EXECUTE);
     request.SetField("args",args);
 
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -336,9 +315,7 @@ public class GameController: GeneralController {
     request.SetField("id","ready");
     request.SetField("route",ENV.REQ_EXECUTE);
     request.SetField("args",args);
-    string decoded = request.Print();
-
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -376,8 +353,7 @@ public class GameController: GeneralController {
     request.SetField("route",ENV.REQ_EXECUTE);
     request.SetField("args",args);
 
-    string decoded = request.Print();
-    Send(decoded);
+    Send(request.Print());
     yield return null;
   }
 
@@ -492,12 +468,12 @@ public class GameController: GeneralController {
   }
 
   // Sends any command to the server
-  public void Send (string decoded)
+  public void Send (string message)
   {
-    StartCoroutine(WsSend(decoded));
+    StartCoroutine(WsSend(message));
   }
 
-  IEnumerator WsSend(string decoded)
+  IEnumerator WsSend(string message)
   {
     if(checkTimeout != null)
     {
@@ -505,8 +481,8 @@ public class GameController: GeneralController {
     }
     checkTimeout = Timeout();
     StartCoroutine(checkTimeout);
-    AddLog("Sent: " + decoded);
-    ws.SendString(decoded);
+    AddLog("Sent: " + message);
+    ws.SendString(message);
     yield return null;
   }
 

@@ -107,8 +107,7 @@ public class CreateRoomController: GeneralController {
     Vector3 currentPosition = jobCard.transform.position;
     foreach (string jobItem in ENV.JOBS)
     {
-      currentPosition = new Vector3(currentPosition.x, currentPosition.y, currentPosition.z);
-      GameObject newCard = Instantiate(jobCard, currentPosition, Quaternion.identity) as GameObject;
+      GameObject newCard = Instantiate(jobCard, currentPosition, Quaternion.identity);
       newCard.transform.SetParent(jobsList.transform, false);
       AvailableJobCard UICard = newCard.GetComponent<AvailableJobCard>();
       UICard.UpdateCard(jobItem);
@@ -121,8 +120,7 @@ public class CreateRoomController: GeneralController {
   {
     Vector3 currentPosition = genotypeCard.transform.position;
     foreach (string genotypeItem in ENV.GENOTYPES){
-      currentPosition = new Vector3(currentPosition.x, currentPosition.y, currentPosition.z);
-      GameObject newCard = Instantiate(genotypeCard, currentPosition, Quaternion.identity) as GameObject;
+      GameObject newCard = Instantiate(genotypeCard, currentPosition, Quaternion.identity);
       newCard.transform.SetParent(genotypesList.transform, false);
       AvailableJobCard UICard = newCard.GetComponent<AvailableJobCard>();
       UICard.UpdateCard(genotypeItem);

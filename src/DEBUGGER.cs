@@ -17,7 +17,7 @@ public class DEBUGGER : MonoBehaviour {
         }
 
         GameObject consoleFab = (GameObject)Resources.Load("Prefabs/IngameDebugConsole");
-        GameObject console = (GameObject)Instantiate(consoleFab,Vector3.zero,Quaternion.identity);
+        GameObject console = Instantiate(consoleFab,Vector3.zero,Quaternion.identity);
         console.transform.position = new Vector3(Screen.width/2,Screen.height/2,0);
     }
   }

@@ -52,17 +52,13 @@ public class EndController: GeneralController {
     float remedyQuantity = details["resources"]["remedy"].n;
     float generatorQuantity = details["resources"]["generator"].n;
 
-    float energyFillValue = energyQuantity / totalEnergyPoints;
-    energyFill.fillAmount = energyFillValue;
+    energyFill.fillAmount = energyQuantity / totalEnergyPoints;
 
-    float generatorFillValue = generatorQuantity / totalGeneratorPoints;
-    generatorFill.fillAmount = generatorFillValue;
+    generatorFill.fillAmount = generatorQuantity / totalGeneratorPoints;
 
-    float foodFillValue = foodQuantity / totalResourcePoints;
-    foodFill.fillAmount = foodFillValue;
+    foodFill.fillAmount = foodQuantity / totalResourcePoints;
 
-    float remedyFillValue = remedyQuantity / totalResourcePoints;
-    remedyFill.fillAmount = remedyFillValue;
+    remedyFill.fillAmount = remedyQuantity / totalResourcePoints;
 
     energyText.text = details["resources"]["energy"].n.ToString();
     foodText.text = details["resources"]["food"].n.ToString();
@@ -75,8 +71,7 @@ public class EndController: GeneralController {
     Vector3 currentPosition = playerCard.transform.position;
     foreach (JSONObject player in details["players"].list)
     {
-      currentPosition = new Vector3(currentPosition.x, currentPosition.y, currentPosition.z);
-      GameObject newCard = Instantiate(playerCard, currentPosition, Quaternion.identity) as GameObject;
+      GameObject newCard = Instantiate(playerCard, currentPosition, Quaternion.identity);
       newCard.transform.SetParent(playersList.transform, false);
       EndPlayerCard UICard = newCard.GetComponent<EndPlayerCard>();
       UICard.UpdateCard(player);

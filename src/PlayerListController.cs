@@ -44,7 +44,6 @@ public class PlayerListController : GeneralController
         Vector3 position = playerCard.transform.position;
         
         foreach( JSONObject player in players) {
-            position = new Vector3(position.x, position.y, position.z);
             GameObject card = Instantiate(playerCard, position, Quaternion.identity);
             card.transform.SetParent(playersList.transform, false);
 

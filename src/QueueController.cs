@@ -47,7 +47,6 @@ public class QueueController : GeneralController
         // Positions are 1-based: with size 4, position 2 and turn 3, card 2 is the player's, card
         // 3 is playing now and card 4 is last.
         for (int i = 1; i <= size; i++) {
-            position = new Vector3(position.x, position.y, position.z);
             GameObject card = Instantiate(turnCard, position, Quaternion.identity);
             card.transform.SetParent(queueList.transform, false);
 

@@ -62,8 +62,7 @@ public class RoomController : GeneralController
     private string GetRoomUrl() {
         // The invite link uses the room id from the state; this is the URL put in shares and QR
         // codes.
-        string roomUrl = string.Format("http://{0}/game/{1}", ENV.DNS_IP, game.state[ENV.PARAM_GAMEID].str);
-        return roomUrl;
+        return string.Format("http://{0}/game/{1}", ENV.DNS_IP, game.state[ENV.PARAM_GAMEID].str);
     }
 
     private void Start() {
@@ -116,18 +115,14 @@ public class RoomController : GeneralController
 
             int quantity = roles.FindAll(x => x.str == role.str).Count;
 
-            String name = role.str;
+            position = jobCard.transform.position;
 
-            GameObject card = jobCard;
-            position = card.transform.position;
-            position = new Vector3(position.x, position.y, position.z);
-
-            GameObject instance = Instantiate(card, position, Quaternion.identity);
+            GameObject instance = Instantiate(jobCard, position, Quaternion.identity);
             // Requires a scene object named Jobs List.
             instance.transform.SetParent(GameObject.Find("Jobs List").transform, false);
 
             SelectedJobCard script = instance.GetComponent<SelectedJobCard>();
-            script.UpdateCard(name, quantity);
+            script.UpdateCard(role.str, quantity);
             included.Add(role.str);
         }
 

@@ -99,10 +99,10 @@ public class StatusPanelsController : GeneralController
         string currentPlayerName = playerInfo["name"].str;
         string currentPlayerJob = playerInfo["job"].str;
 
-        float energy = (float)baseStatus["energy"].n;
-        float food = (float)baseStatus["food"].n;
-        float remedy = (float)baseStatus["remedy"].n;
-        float generator = (float)baseStatus["generator"].n;
+        float energy = baseStatus["energy"].n;
+        float food = baseStatus["food"].n;
+        float remedy = baseStatus["remedy"].n;
+        float generator = baseStatus["generator"].n;
 
         float health = playerInfo["resources"]["health"].n;
         float stamina = playerInfo["resources"]["stamina"].n;

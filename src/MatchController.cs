@@ -53,7 +53,7 @@ public class MatchController : GeneralController
                     Image image = imgObj.GetComponent<Image>();
                     Color color = image.color;
 
-                    color.a = status ? 1f : 0.25f;
+                    color.a = status ? ENV.FULL_ALPHA : ENV.DISABLED_ALPHA;
                     image.color = color;
                 }
 

@@ -20,8 +20,6 @@ public class RequirementsCard : MonoBehaviour
     public GameObject energyReq;
     public GameObject foodReq;
     public GameObject medicineReq;
-    Color RED = new Color(0.8584906f, 0.3199092f, 0.3199092f);
-    Color GREEN = new Color(0.1759078f, 0.5566038f, 0.3151868f);
     ExecuteAction action;
     
     public void Return()
@@ -50,28 +48,28 @@ public class RequirementsCard : MonoBehaviour
         Text location = locationReq.transform.GetChild(1).gameObject.GetComponent<Text>();
         Text job = jobReq.transform.GetChild(1).gameObject.GetComponent<Text>();
         Text health = healthReq.transform.GetChild(1).gameObject.GetComponent<Text>();
-        Text stam = staminaReq.transform.GetChild(1).gameObject.GetComponent<Text>();
+        Text stamina = staminaReq.transform.GetChild(1).gameObject.GetComponent<Text>();
         Text nutrition = nutritionReq.transform.GetChild(1).gameObject.GetComponent<Text>();
-        Text nrg = energyReq.transform.GetChild(1).gameObject.GetComponent<Text>();
+        Text energy = energyReq.transform.GetChild(1).gameObject.GetComponent<Text>();
         Text food = foodReq.transform.GetChild(1).gameObject.GetComponent<Text>();
-        Text med = medicineReq.transform.GetChild(1).gameObject.GetComponent<Text>();
+        Text medicine = medicineReq.transform.GetChild(1).gameObject.GetComponent<Text>();
 
         if (action.hasTarget)
         {
-            SetText (target, "Yes", GREEN);
+            SetText (target, "Yes", COLORS.GREEN);
 
             // The global row only appears for targeted actions, and is hidden otherwise.
             globalReq.SetActive(true);
             if (action.targetGlobal)
             {
-                SetText(global, "Yes", GREEN);
+                SetText(global, "Yes", COLORS.GREEN);
             } else 
             {
-                SetText(global, "No", RED);
+                SetText(global, "No", COLORS.RED);
             }
         } else 
         {
-            SetText (target, "No", RED);
+            SetText (target, "No", COLORS.RED);
             globalReq.SetActive(false);
         }
 
@@ -117,7 +115,7 @@ public class RequirementsCard : MonoBehaviour
 
         if (action.requiredStamina > 0)
         {
-            stam.text = action.requiredStamina.ToString();
+            stamina.text = action.requiredStamina.ToString();
             staminaReq.SetActive(true);
         } else 
         {
@@ -126,7 +124,7 @@ public class RequirementsCard : MonoBehaviour
 
         if (action.requiredEnergy > 0)
         {
-            nrg.text = action.requiredEnergy.ToString();
+            energy.text = action.requiredEnergy.ToString();
             energyReq.SetActive(true);
         } else 
         {
@@ -144,7 +142,7 @@ public class RequirementsCard : MonoBehaviour
 
         if (action.requiredMedicine > 0)
         {
-            med.text = action.requiredMedicine.ToString();
+            medicine.text = action.requiredMedicine.ToString();
             medicineReq.SetActive(true);
         } else 
         {

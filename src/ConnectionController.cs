@@ -61,11 +61,11 @@ public class ConnectionController: GeneralController {
       string apiVersion = game.state[ENV.PARAM_VERSION].str;
       string currentVersion = Application.version;
       string supportedVersion = ENV.API_VERSION;
-      string[] currentVersionNumbers = apiVersion.Split('.');
+      string[] apiVersionNumbers = apiVersion.Split('.');
       string[] supportedNumbers = supportedVersion.Split('.');
 
-      if ( currentVersionNumbers[0] == supportedNumbers[0] &&
-           currentVersionNumbers[1] == supportedNumbers[1])
+      if ( apiVersionNumbers[0] == supportedNumbers[0] &&
+           apiVersionNumbers[1] == supportedNumbers[1])
       {
         AddLog("App v" + currentVersion + " / Api v" + apiVersion);
         LoadScene(ENV.SCENE_LOGIN);        

@@ -48,7 +48,7 @@ public class CreateRoomController: GeneralController {
 
   public List<String> GetSelectedItems(GameObject list)
   {
-    List<String> availablejobsList = new List<string>();
+    List<String> selectedItems = new List<string>();
 
     for (int i = 0; i < list.transform.childCount; i++)
     {
@@ -59,11 +59,11 @@ public class CreateRoomController: GeneralController {
       {
         for (int j = 0; j < quantity; j++)
         {
-          availablejobsList.Add(job.GetName());
+          selectedItems.Add(job.GetName());
         }
       }
     }
-    return availablejobsList;
+    return selectedItems;
   }
 
   string CheckItemsRequirements(List<String> selectedJobs, List<String> selectedGenotypes)

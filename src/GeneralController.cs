@@ -38,10 +38,10 @@ public class GeneralController : MonoBehaviour
         SceneManager.LoadScene(scene);
     }
 
-    private void DeepLinkHandler(LinkActivation s)
+    private void DeepLinkHandler(LinkActivation activation)
     {
-        AddLog("Handling deep link: " + s.QueryString["id"]);
-        string roomID = s.QueryString["id"];
+        AddLog("Handling deep link: " + activation.QueryString["id"]);
+        string roomID = activation.QueryString["id"];
 
         // The stored key acts as a pending-link flag, so a second activation is ignored until
         // LoaderController consumes it.

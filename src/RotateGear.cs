@@ -8,12 +8,12 @@ public class RotateGear: MonoBehaviour {
 
   void Update()
   {
-      float s = 1;
+      float direction = 1;
 
       if( inverseRotation )
-          s = -1;
+          direction = -1;
 
-      gameObject.transform.Rotate(0,0,s*6*rotationsPerMinute*Time.deltaTime);
+      gameObject.transform.Rotate(0,0,direction*6*rotationsPerMinute*Time.deltaTime);
       
   }
 

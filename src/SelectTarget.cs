@@ -64,7 +64,7 @@ public class SelectTarget : GeneralController {
         
         // The "cleanup" action targets only dead players. Every other action lists only players
         // who are not dead.
-        bool dead = action.actionName == "cleanup" ? true : false;
+        bool dead = action.actionName == "cleanup";
 
         foreach (JSONObject p in this.players ?? new List<JSONObject>())
         {
